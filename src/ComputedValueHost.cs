@@ -400,6 +400,12 @@ public partial class ComputedValueHost
             // The clone refers to the same array and index, not a copy of the element.
             return new ArrayElement(array, index);
         }
+
+        public ArrayElement(Array target, int position)
+        {
+            array = target;
+            index = position;
+        }
     }
 
     private sealed partial class ByteReader
