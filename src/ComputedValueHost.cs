@@ -339,6 +339,13 @@ public partial class ComputedValueHost
         {
             return rank;
         }
+
+        public ExceptionBlock(int order, int rank)
+        {
+            entries = new List<ExceptionScope>();
+            this.order = order;
+            this.rank = rank;
+        }
     }
 
     private sealed partial class ArrayElement : AccessorBase
