@@ -429,5 +429,10 @@ public partial class ComputedValueHost
             position = current + 1;
             return buffer[current];
         }
+
+        public ByteReader(byte[] bytes)
+        {
+            buffer = bytes;
+        }
     }
 }
