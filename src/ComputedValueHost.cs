@@ -155,11 +155,13 @@ public partial class ComputedValueHost
             ulong product = leftValue * rightValue;
             Int64Value result = new Int64Value((long)product);
             int tag = 0;
-            if (((leftValue ^ product) & (rightValue ^ product) & 0x80000000ul) != 0ul)
+            // Bit 1 is set when the full signed product does not fit in 64 bits, and bit 4 when
+            // the full unsigned product does not; 2^62 * 2 sets bit 1 only.
+            if ((Int128)(long)leftValue * (long)rightValue != (long)product)
             {
                 tag |= 1;
             }
-            if (((leftValue ^ ((leftValue ^ rightValue) & (rightValue ^ product))) & 0x80000000ul) != 0ul)
+            if ((UInt128)leftValue * rightValue != product)
             {
                 tag |= 4;
             }
@@ -207,11 +209,11 @@ public partial class ComputedValueHost
             ulong sum = leftValue + rightValue;
             Int64Value result = new Int64Value((long)sum);
             int tag = 0;
-            if (((leftValue ^ sum) & (rightValue ^ sum) & 0x80000000ul) != 0ul)
+            if (((leftValue ^ sum) & (rightValue ^ sum) & 0x8000000000000000ul) != 0ul)
             {
                 tag |= 1;
             }
-            if (((leftValue ^ ((leftValue ^ rightValue) & (rightValue ^ sum))) & 0x80000000ul) != 0ul)
+            if (((leftValue ^ ((leftValue ^ rightValue) & (rightValue ^ sum))) & 0x8000000000000000ul) != 0ul)
             {
                 tag |= 4;
             }

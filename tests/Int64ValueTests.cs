@@ -13,22 +13,24 @@ public partial class ComputedValueHost
         }
 
         [Fact]
-        public void AddSetsTheOverflowFlagFromTheMaskedBit()
+        public void AddTakesOverflowAndCarryFromBit63()
         {
             StackValue sum = Int64Value.Add(new Int64Value(0x7FFFFFFF), new Int64Value(1));
             Assert.Equal(0x80000000L, sum.ToInt64());
-            Assert.Equal(1, sum.GetTag());
+            Assert.Equal(0, sum.GetTag());
+            Assert.Equal(1, Int64Value.Add(new Int64Value(long.MaxValue), new Int64Value(1)).GetTag());
+            Assert.Equal(4, Int64Value.Add(new Int64Value(-1), new Int64Value(1)).GetTag());
         }
 
         [Fact]
-        public void MultiplySetsTag4OnlyForAnUnsignedHighWord()
+        public void MultiplyFlagsAProductThatDoesNotFit()
         {
             long power = 1L << 32;
-            StackValue signed = Int64Value.Multiply(new Int64Value(power), new Int64Value(power));
             StackValue unsigned = Int64Value.Multiply(new Int64Value(power), Unsigned(power));
             Assert.Equal(0L, unsigned.ToInt64());
-            Assert.Equal(0, signed.GetTag());
-            Assert.Equal(4, unsigned.GetTag());
+            Assert.Equal(5, unsigned.GetTag());
+            Assert.Equal(1, Int64Value.Multiply(new Int64Value(1L << 62), new Int64Value(2)).GetTag());
+            Assert.Equal(0, Int64Value.Multiply(new Int64Value(1L << 31), Unsigned(1L << 31)).GetTag());
         }
 
         [Fact]
