@@ -80,9 +80,8 @@ public partial class ComputedValueHost
 
         public static StackValue FromUInt64(StackValue source)
         {
-            ulong value = source.ToUInt64();
             // The bits are reinterpreted, not range-checked, so ulong.MaxValue is stored as -1.
-            return new Int64Value((long)value);
+            return new Int64Value((long)source.ToUInt64());
         }
 
         public static StackValue BitwiseNand(StackValue left, StackValue right)
@@ -425,11 +424,9 @@ public partial class ComputedValueHost
 
         public byte ReadByte()
         {
-            int current = position;
             // The position advances before indexing, so a read past the end throws
             // IndexOutOfRangeException with the position already moved.
-            position = current + 1;
-            return buffer[current];
+            return buffer[position++];
         }
 
         public ByteReader(byte[] bytes)
